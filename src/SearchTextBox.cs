@@ -109,7 +109,7 @@ namespace MovieMaker.Themes {
                 Keyboard.ClearFocus();
             }
 
-            base.OnKeyDown(e);
+            base.OnKeyUp(e);
         }
 
         /// <summary>
