@@ -246,7 +246,7 @@ namespace MovieMaker.Themes {
                     // "12.5" and the caret at 3, the caret moves to 2. The separator comes from
                     // the control's CultureInfo.
                     e.Handled = selectionIncludesSeparator || (indexOfPoint == (textBox.SelectionStart - 1) && string.IsNullOrWhiteSpace(textBox.SelectedText));
-                    if(e.Handled) {
+                    if(e.Handled && textBox.SelectionStart > 0) {
                         textBox.SelectionStart -= 1;
                     }                    
                 }
