@@ -424,14 +424,16 @@ namespace MovieMaker.Themes {
                     double currentDoubleVal;
                     // Reached only when the displayed text does not parse either, as with a
                     // composite format that adds words. The input is accepted only if it contains
-                    // every non-digit character of the displayed text. All non-digit characters
-                    // are then stripped before a second parse.
+                    // every non-digit character of the displayed text. All non-digit characters but
+                    // the decimal separator and the negative sign are then stripped before a second
+                    // parse, so "-2.5 s" still reads as -2.5.
                     if (!double.TryParse(currentValueText, ParsingNumberStyle, CultureInfo, out currentDoubleVal)) {
                         var textIsNonNumeric = from c in currentValueText where !char.IsDigit(c) select c;
                         var inputTest = from c in text where !char.IsDigit(c) select c;
 
                         if (textIsNonNumeric.Except(inputTest).ToList().Count == 0) {
-                            foreach (var c in inputTest) {
+                            var info = NumberFormatInfo.GetInstance(CultureInfo);
+                            foreach (var c in inputTest.Except(info.NumberDecimalSeparator + info.NegativeSign)) {
                                 text = text.Replace(c.ToString(), string.Empty);
                             }
 
