@@ -265,12 +265,12 @@ namespace MovieMaker.Themes {
 
         /// <summary>
         /// Moving focus away lets a Text binding with the default LostFocus trigger push its value.
-        /// The next element is looked for to the left.
+        /// Focus goes to the next element in tab order.
         /// </summary>
         private static void TextBox_KeyDown(object sender, KeyEventArgs e) {
             if (e.Key == Key.Return) {
                 //Enter key pressed, MoveFocus
-                ((TextBox) sender).MoveFocus(new TraversalRequest(FocusNavigationDirection.Left));
+                ((TextBox) sender).MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
             }
         }
 
