@@ -174,7 +174,7 @@ namespace MovieMaker.Themes {
         }
 
         /// <summary>
-        /// The separator is read from the current culture, not from any control's CultureInfo. A
+        /// The separator is '.', the only one the text filter lets in, whatever the culture. A
         /// second separator is refused, and the character after the existing one is selected
         /// instead.
         /// </summary>
@@ -184,10 +184,9 @@ namespace MovieMaker.Themes {
             }
             //handle key input
             var t = (TextBox) sender;
-            var culture = System.Globalization.NumberFormatInfo.GetInstance(System.Globalization.CultureInfo.CurrentCulture);
-            var indexOfPoint = t.Text.IndexOf(culture.NumberDecimalSeparator);//char "."
+            var indexOfPoint = t.Text.IndexOf('.');//char "."
             if (e.Key == Key.Decimal || e.Key == Key.OemPeriod) {
-                //forbidden input duplicate "." or ","
+                //forbidden input duplicate "."
                 e.Handled = indexOfPoint > -1;
                 if (e.Handled) {
                     t.SelectionStart = indexOfPoint + 1;
