@@ -108,8 +108,8 @@ namespace MovieMaker.Themes {
         }
 
         private static void TextBox_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e) {
-            if (e.OriginalSource is TextBox ch) {
-                ch.SelectAll();
+            if (e.OriginalSource is TextBox textBox) {
+                textBox.SelectAll();
             }
         }
 
@@ -126,7 +126,7 @@ namespace MovieMaker.Themes {
 
         #endregion
 
-        #region IsNumber
+        #region IsNumeric
 
         /// <summary>
         /// Gets is Number state.
@@ -164,12 +164,12 @@ namespace MovieMaker.Themes {
                 //PreviewKeyDown to forbidden blank input
                 obj.PreviewKeyDown += TextBox_PreviewKeyDown;
                 //forbid pasting text into the textbox
-                DataObject.AddPastingHandler(obj, v_Text_);
+                DataObject.AddPastingHandler(obj, TextBox_Pasting);
             }
             else {
                 obj.PreviewTextInput -= TextBox_PreviewTextInput;
                 obj.PreviewKeyDown -= TextBox_PreviewKeyDown;
-                DataObject.RemovePastingHandler(obj, v_Text_);
+                DataObject.RemovePastingHandler(obj, TextBox_Pasting);
             }
         }
 
@@ -202,7 +202,7 @@ namespace MovieMaker.Themes {
         /// <summary>
         /// Every paste is cancelled, so clipboard text cannot get past the per-keystroke filter.
         /// </summary>
-        private static void v_Text_(object sender, DataObjectPastingEventArgs e) {
+        private static void TextBox_Pasting(object sender, DataObjectPastingEventArgs e) {
             e.CancelCommand();
         }
 
