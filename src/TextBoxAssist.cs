@@ -72,9 +72,7 @@ namespace MovieMaker.Themes {
         /// never attached twice by setting true again.
         /// </summary>
         private static void SelectOnFocusPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
-            if (d is TextBox) {
-                var obj = d as TextBox;
-
+            if (d is TextBox obj) {
                 //true hookup, false unhook
                 if (e.NewValue as bool? == true) {
                     obj.GotKeyboardFocus += TextBox_GotKeyboardFocus;
@@ -179,18 +177,17 @@ namespace MovieMaker.Themes {
         /// instead.
         /// </summary>
         private static void TextBox_PreviewKeyDown(object sender, KeyEventArgs e) {
-            if (!(sender is TextBox)) {
+            if (!(sender is TextBox textBox)) {
                 return;
             }
             //handle key input
-            var t = (TextBox) sender;
-            var indexOfPoint = t.Text.IndexOf('.');//char "."
+            var indexOfPoint = textBox.Text.IndexOf('.');//char "."
             if (e.Key == Key.Decimal || e.Key == Key.OemPeriod) {
                 //forbidden input duplicate "."
                 e.Handled = indexOfPoint > -1;
                 if (e.Handled) {
-                    t.SelectionStart = indexOfPoint + 1;
-                    t.SelectionLength = 1;
+                    textBox.SelectionStart = indexOfPoint + 1;
+                    textBox.SelectionLength = 1;
                 }
             }
             else {
