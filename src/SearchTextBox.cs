@@ -13,7 +13,7 @@ namespace MovieMaker.Themes {
 
         #endregion
 
-        #region Dependency Propeties
+        #region Dependency Properties
 
         public static readonly DependencyProperty IsClearVisibleProperty =
             DependencyProperty.Register(nameof(IsClearVisible), typeof(bool), typeof(SearchTextBox), new PropertyMetadata(false));
@@ -29,7 +29,7 @@ namespace MovieMaker.Themes {
 
         #endregion
 
-        #region Dependency Properties
+        #region Properties
 
         public bool IsClearVisible {
             get {
