@@ -237,9 +237,9 @@ namespace MovieMaker.Themes {
         /// <param name="e">Event arguments</param>
         void ValueTextBox_PreviewKeyDown(object sender, KeyEventArgs e) {
             if (sender is TextBox textBox) {
-                var culture = NumberFormatInfo.GetInstance(CultureInfo);
-                var indexOfPoint = textBox.Text.IndexOf(culture.NumberDecimalSeparator);
-                var selectionIncludesSeparator = textBox.SelectedText.Contains(culture.NumberDecimalSeparator);
+                var info = NumberFormatInfo.GetInstance(CultureInfo);
+                var indexOfPoint = textBox.Text.IndexOf(info.NumberDecimalSeparator);
+                var selectionIncludesSeparator = textBox.SelectedText.Contains(info.NumberDecimalSeparator);
 
                 if(e.Key == Key.Back) {
                     // The caret steps left over the separator, so Back only moves past it. With
@@ -428,12 +428,12 @@ namespace MovieMaker.Themes {
                     // the decimal separator and the negative sign are then stripped before a second
                     // parse, so "-2.5 s" still reads as -2.5.
                     if (!double.TryParse(currentValueText, ParsingNumberStyle, CultureInfo, out currentDoubleVal)) {
-                        var textIsNonNumeric = from c in currentValueText where !char.IsDigit(c) select c;
-                        var inputTest = from c in text where !char.IsDigit(c) select c;
+                        var currentNonDigits = from c in currentValueText where !char.IsDigit(c) select c;
+                        var inputNonDigits = from c in text where !char.IsDigit(c) select c;
 
-                        if (textIsNonNumeric.Except(inputTest).ToList().Count == 0) {
+                        if (currentNonDigits.Except(inputNonDigits).ToList().Count == 0) {
                             var info = NumberFormatInfo.GetInstance(CultureInfo);
-                            foreach (var c in inputTest.Except(info.NumberDecimalSeparator + info.NegativeSign)) {
+                            foreach (var c in inputNonDigits.Except(info.NumberDecimalSeparator + info.NegativeSign)) {
                                 text = text.Replace(c.ToString(), string.Empty);
                             }
 
