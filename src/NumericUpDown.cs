@@ -335,12 +335,10 @@ namespace MovieMaker.Themes {
                 // into the Text property (coercion scenario, etc.).
                 if (forceTextUpdate == false && string.IsNullOrEmpty(Text)) { return parseSucceeded; }
 
-                {
-                    var textStr = ConvertValueToText();
+                var textStr = ConvertValueToText();
 
-                    if (!Equals(Text, textStr)) {
-                        Text = textStr;
-                    }
+                if (!Equals(Text, textStr)) {
+                    Text = textStr;
                 }
             }
             finally {
@@ -485,7 +483,7 @@ namespace MovieMaker.Themes {
         private decimal ParsePercent(string text, IFormatProvider cultureInfo) {
             var info = NumberFormatInfo.GetInstance(cultureInfo);
             text = text.Replace(info.PercentSymbol, null);
-            return decimal.Parse(text, NumberStyles.Any, info) / new decimal(100);
+            return decimal.Parse(text, NumberStyles.Any, info) / 100m;
         }
 
         /// <summary>
