@@ -475,7 +475,7 @@ namespace MovieMaker.Themes {
         private bool IsPercent(string stringToTest) {
             var index = stringToTest.IndexOf("P", StringComparison.Ordinal);
             if (index >= 0) {
-                return !(stringToTest.Substring(0, index).Contains("'") && stringToTest.Substring(index, FormatString.Length - index).Contains("'"));
+                return !(stringToTest.Substring(0, index).Contains("'") && stringToTest.Substring(index, stringToTest.Length - index).Contains("'"));
             }
             return false;
         }
